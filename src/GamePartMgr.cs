@@ -1,4 +1,3 @@
-using BS.Plugin;
 using System;
 using System.Collections.Generic;
 using BS.PubStruct;

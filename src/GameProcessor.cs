@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BS.GameLogin;
-using BS.Logging;
-using BS.Plugin;
 using BS.PubStruct;
 using BS.PubStruct.App.Model;
 using BS.PubStruct.Common;
@@ -10,7 +8,6 @@ using BS.PubStruct.Login.Model;
 using BS.UserRole;
 using GameNetClient;
 using GameProcess.View;
-using GameRole;
 using GameTasks;
 using GameStorage;
 using NdGui;

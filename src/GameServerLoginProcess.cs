@@ -6,18 +6,12 @@ using GameProcess.View;
 using GameStorage;
 using GameTasks;
 using LearningSpace.Store;
-using ND.EMP.App.EarthLineProtobuf;
-using ND.EMP.App.EarthLineProtobuf.Article;
-using NDCommonType.GameLogin;
-using NetWorkComponent.Pack;
 using SRFramework;
 using System;
 using System.Collections.Generic;
 using Context;
 using GameNetClient;
 using LoginPlugin;
-using NDCommonType.UCCenter;
-using ND.EMP.App.EarthLineProtobuf.SchoolHome;
 using UnityEngine;
 using Surmmary.GameLogin.Model;
 using NDFaceAdapter;
@@ -104,7 +98,7 @@ namespace GameProcess
             GameClientCacheMgr.GetInstance().SaveCacheClient(_httpMqttClient, "3DLearningSpace_MQTTHttpClient");
 
             LogUtil.Log($"{"LearningSpace.Login.ConnectMqttSuccess"},{string.Empty},{"LSGameLogicModule.OnMQTTConnected"}");
-            MessageHelper.BroadcastMsg("LearningSpace.Login.ConnectMqttSuccess");
+            MessageHelper.MessageHelper.BroadcastMsg("LearningSpace.Login.ConnectMqttSuccess");
         }
 
         private void OnFinishShortConnect()
@@ -132,7 +126,7 @@ namespace GameProcess
             }
 
             // 短连接走完，可体面进入公共场景，通知外部
-            MessageHelper.BroadcastMsg("Msg_FinishShortConnect");
+            MessageHelper.MessageHelper.BroadcastMsg("Msg_FinishShortConnect");
         }
 
         public void OnConnectServer(INDGameClient client)
@@ -145,7 +139,7 @@ namespace GameProcess
             GameClientCacheMgr.GetInstance().DelCacheClient("3DLearningSpace_HomeLandClient");
             GameClientCacheMgr.GetInstance().SaveCacheClient(_gameClient, "3DLearningSpace_HomeLandClient");
 
-            MessageHelper.BroadcastMsg("LearningSpace.Login.ConnectGameSuccess");
+            MessageHelper.MessageHelper.BroadcastMsg("LearningSpace.Login.ConnectGameSuccess");
         }
 
         public void OnUserLogin(GameUserInfo userInfo)
@@ -173,9 +167,9 @@ namespace GameProcess
             {
                 UnityEngine.Debug.unityLogger.Log("MainFlow", "Game Long Connect Successs");
 
-                MessageHelper.BroadcastMsg("3DLearningSpace_LoginPlugin_Login");
+                MessageHelper.MessageHelper.BroadcastMsg("3DLearningSpace_LoginPlugin_Login");
 
-                MessageHelper.BroadcastMsg("LearningSpace.Login.HadSelectRole");
+                MessageHelper.MessageHelper.BroadcastMsg("LearningSpace.Login.HadSelectRole");
             }
             else
             {
@@ -219,7 +213,7 @@ namespace GameProcess
 
         public void CreateLongConnect(ulong sceneId)
         {
-            MessageHelper.BroadcastMsg("Msg_MainFlow", "服务器连接中...");
+            MessageHelper.MessageHelper.BroadcastMsg("Msg_MainFlow", "服务器连接中...");
             _gameLogin?.CreateLongConnect(sceneId);
         }
 
@@ -246,7 +240,7 @@ namespace GameProcess
 
         private void HandleDisConnectImp(uint tip)
         {
-            MessageHelper.BroadcastMsg("LearningSpace_SceneManager.StopChangeScene");
+            MessageHelper.MessageHelper.BroadcastMsg("LearningSpace_SceneManager.StopChangeScene");
             UnityEngine.Debug.unityLogger.Log("MainFlow", "NetDisConnect");
 
             ReLoginHandler();
@@ -274,7 +268,7 @@ namespace GameProcess
             
             GameClientCacheMgr.GetInstance().DelCacheClient("3DLearningSpace_HomeLandClient");
             GameClientCacheMgr.GetInstance().DelCacheClient("3DLearningSpace_MQTTHttpClient");
-            MessageHelper.BroadcastMsg("3DLearningSpace_LoginPlugin_LoginOut");
+            MessageHelper.MessageHelper.BroadcastMsg("3DLearningSpace_LoginPlugin_LoginOut");
         }
 
         #endregion

@@ -1,5 +1,5 @@
 using GameNetClient;
-using Evlenia.GameLogin.Model;
+using Surmmary.GameLogin.Model;
 
 namespace GameProcess
 {
