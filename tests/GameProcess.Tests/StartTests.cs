@@ -1,0 +1,28 @@
+using BS.PubStruct.App.Model;
+using Context;
+using NdGui;
+using SRFramework.DataCenter;
+using UnityEngine.Rendering;
+using Xunit;
+
+namespace GameProcess.Tests
+{
+    [Collection("Game")]
+    public class StartTests
+    {
+        [Fact]
+        public void GameMainStartRunsInit()
+        {
+            Fixture.Start();
+
+            Assert.Equal("3", SRSingleton<DataCenterServer>.Instance.GetData<IAppInfo>("APP_INFO").appID);
+            Assert.Equal("3", ApplicationContext.Instance.GetBundle().GetValue("3DLearningSpace_TenantId"));
+            Assert.Equal("3", ApplicationContext.Instance.GetBundle().GetValue("LS_AppID_KEY"));
+            Assert.Equal(GraphicSetting.Level.ToString(), GraphicsSettings.renderPipelineAsset.name);
+
+            GameProcessor.Instance.PartsMgr.ChangeGamePart(Const.GamePart_Empty);
+
+            Assert.NotNull(GRoot.inst.GetChild("DlgSelect"));
+        }
+    }
+}
