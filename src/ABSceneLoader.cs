@@ -89,13 +89,9 @@ namespace GameProcess
             if (Application.platform == RuntimePlatform.Android && path.StartsWith(Application.streamingAssetsPath))
             {
                 var uri = new System.Uri(path);
-                using (UnityWebRequest www = UnityWebRequest.Get(uri))
+                using (UnityWebRequest www = UnityWebRequestAssetBundle.GetAssetBundle(uri))
                 {
-                    // Busy-waits one frame at a time until the request completes.
-                    while (!www.isDone)
-                    {
-                        yield return null;
-                    }
+                    yield return www.SendWebRequest();
                     ab = DownloadHandlerAssetBundle.GetContent(www);
                 }
             }

@@ -22,11 +22,12 @@ namespace GameProcess.Tests
             string userId = Fixture.HandOff();
             GameProcessor.Instance.CreateRole(null);
             TestPart stage = Fixture.Part(Const.GamePart_PublicStage);
+            int entered = stage.Entered;
             List<string> heard = Fixture.Listen("LearningSpace.Login.ConnectMqttSuccess", "Msg_FinishShortConnect");
 
             Fixture.HandOff(userId);
 
-            Assert.Equal(1, stage.Entered);
+            Assert.Equal(entered + 1, stage.Entered);
             Assert.Equal(new[] { "LearningSpace.Login.ConnectMqttSuccess", "Msg_FinishShortConnect" }, heard);
             Assert.Equal("auth-api.example", Bundle.GetValue("UserInfo.UCHost"));
             Assert.IsType<TimeSpan>(Bundle.GetValue("UserInfo.ClientServerTimeSpan"));
