@@ -29,9 +29,7 @@ namespace GameProcess
             var uri = "http://intranet-probe.example";
             using (UnityWebRequest req = UnityWebRequest.Get(uri))
             {
-                // UnityWebRequest.timeout is in seconds, so this value allows a very long wait
-                // before an unreachable host is reported.
-                req.timeout = 2000;
+                req.timeout = 2;
                 yield return req.SendWebRequest();
                 // Any request error, including a timeout, is treated as being outside the internal
                 // network.

@@ -114,7 +114,7 @@ namespace GameProcess.Tests
 
         public static void RunUntil(Func<bool> done)
         {
-            for (int frame = 0; frame < 300 && !done(); frame++)
+            for (int frame = 0; frame < 500 && !done(); frame++)
             {
                 EngineLoop.Step();
                 Thread.Sleep(10);
