@@ -29,11 +29,12 @@ namespace GameProcess
         public GameRoleBaseInfo CurrentRoleInfo { get { if (_gameLogin == null) return null; return _gameLogin._currentRoleInfo; } }
         public void Init(){
             _gameLogin = new LSGameLogin(this);
+            MessageHelper.MessageHelper.AddListener("3DLearningSpace_LoginPlugin_ReLogin", OnReLogin);
         }
 
         public void Quit()
         {
-
+            MessageHelper.MessageHelper.RemoveListener("3DLearningSpace_LoginPlugin_ReLogin", OnReLogin);
         }
 
         public void Start()

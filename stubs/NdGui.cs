@@ -11,8 +11,7 @@ namespace NdGui
 
     public enum WindowType
     {
-        EN_WINDOW_TYPE_NORMAL,
-        EN_WINDOW_TYPE_FULLSCREEN,
+        EN_WINDOW_TYPE_FULLSCREEN = 1,
     }
 
     public static class FillType
@@ -78,8 +77,8 @@ namespace NdGui
             this.pageCount = pageCount;
         }
 
-        public string name { get; }
-        public int pageCount { get; }
+        internal string name { get; }
+        internal int pageCount { get; }
 
         public int selectedIndex
         {

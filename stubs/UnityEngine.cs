@@ -16,7 +16,6 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
         OSXPlayer = 1,
         WindowsPlayer = 2,
         WindowsEditor = 7,
@@ -37,7 +36,6 @@ namespace UnityEngine
         public static void Step(float deltaTime = 0.02f)
         {
             Time.deltaTime = deltaTime;
-            Time.frameCount++;
             Action[] due = _nextFrame.ToArray();
             _nextFrame.Clear();
             foreach (Action action in due)
@@ -130,7 +128,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     public static class Application
@@ -547,7 +544,6 @@ namespace UnityEngine.SceneManagement
     public enum LoadSceneMode
     {
         Single,
-        Additive,
     }
 
     public struct Scene

@@ -148,6 +148,15 @@ namespace GameProcess.Tests
 
             Fixture.HandOff();
             GameProcessor.Instance.CreateRole(null);
+            mqtt = Cached("3DLearningSpace_MQTTHttpClient");
+            heard.Clear();
+            MessageHelper.MessageHelper.BroadcastMsg("3DLearningSpace_LoginPlugin_ReLogin");
+            Assert.Equal(new[] { "3DLearningSpace_LoginPlugin_LoginOut" }, heard);
+            Assert.False(mqtt.IsConnected);
+            Assert.Null(Cached("3DLearningSpace_MQTTHttpClient"));
+
+            Fixture.HandOff();
+            GameProcessor.Instance.CreateRole(null);
             GameProcessor.Instance.BreakNet();
             Assert.Null(GameProcessor.Instance.CurrentRoleInfo);
             Assert.Null(Cached("3DLearningSpace_MQTTHttpClient"));

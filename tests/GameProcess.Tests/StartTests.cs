@@ -19,6 +19,7 @@ namespace GameProcess.Tests
             Assert.Equal("3", ApplicationContext.Instance.GetBundle().GetValue("3DLearningSpace_TenantId"));
             Assert.Equal("3", ApplicationContext.Instance.GetBundle().GetValue("LS_AppID_KEY"));
             Assert.Equal(GraphicSetting.Level.ToString(), GraphicsSettings.renderPipelineAsset.name);
+            Assert.False(NetEnvCheck.IsInnerNet);
 
             GameProcessor.Instance.PartsMgr.ChangeGamePart(Const.GamePart_Empty);
 
