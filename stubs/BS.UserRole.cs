@@ -74,7 +74,6 @@ namespace BS.UserRole
     {
         public long RoleID;
         public string RoleName;
-        public uint Sex;
     }
 
     public class RolePartialInfo
@@ -197,7 +196,7 @@ namespace BS.UserRole
                 callback?.Invoke(NameTaken, null);
                 return;
             }
-            RoleInfo role = new RoleInfo { RoleID = ++_lastRoleId, RoleName = name, Sex = sex };
+            RoleInfo role = new RoleInfo { RoleID = ++_lastRoleId, RoleName = name };
             RolesOf(uid).Add(role);
             callback?.Invoke(null, role);
             _cycle?.OnAddRole(role);

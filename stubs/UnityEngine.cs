@@ -644,11 +644,6 @@ namespace UnityEngine.Networking
             return new UnityWebRequest { url = uri, downloadHandler = new DownloadHandler() };
         }
 
-        public static UnityWebRequest Get(Uri uri)
-        {
-            return Get(uri.ToString());
-        }
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             _task = Task.Run(async () =>
