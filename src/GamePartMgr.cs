@@ -48,6 +48,7 @@ namespace GameProcess
         public void Quit()
         {
             CurrentPart?.Quit(null);
+            CurrentPart = null;
             _allParts.Clear();
         }
 
@@ -114,10 +115,14 @@ namespace GameProcess
                         newPart?.Enter(data);
                     });
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-                    CurrentPart = newPart;
-                    newPart?.Enter(data);
+                    Debug.LogError(e);
+                    if (CurrentPart != newPart)
+                    {
+                        CurrentPart = newPart;
+                        newPart?.Enter(data);
+                    }
                 }
             }
             else

@@ -280,6 +280,8 @@ namespace GameProcess
                     if (!IsNumeric(uid))
                     {
                         Debug.LogError("create role error!");
+                        callback?.Invoke("create role error!");
+                        return;
                     }
 
                     if (string.IsNullOrEmpty(name))

@@ -80,6 +80,9 @@ namespace GameProcess
             GraphicSetting.RefreshCommon();
             LoadConfig();
             
+            _loginProcess ??= new GameServerLoginProcess();
+            TasksPlugin ??= new GameTasks.GameTasksPlugin();
+            StoragePlugin ??= new GameStorage.GameStoragePlugin();
             _loginProcess.Init();
             PartsMgr.RegisterGamePart(new EmptyPart());
             PublicLogin.Init();

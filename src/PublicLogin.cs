@@ -21,6 +21,7 @@ namespace GameProcess
     {
         public static void Init()
         {
+            MessageHelper.MessageHelper.RemoveListener("OnUserInfoUpdate.LoginUCFinished", OnLoginSuccessMMOEvent);
             MessageHelper.MessageHelper.AddListener("OnUserInfoUpdate.LoginUCFinished", OnLoginSuccessMMOEvent);
         }
 

@@ -132,17 +132,12 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static RuntimePlatform platform
-        {
-            get
-            {
-                if (OperatingSystem.IsWindows())
-                {
-                    return RuntimePlatform.WindowsPlayer;
-                }
-                return OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-            }
-        }
+        /// <summary>
+        /// The machine's own platform; tests may play another.
+        /// </summary>
+        public static RuntimePlatform platform { get; internal set; } = OperatingSystem.IsWindows()
+            ? RuntimePlatform.WindowsPlayer
+            : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 

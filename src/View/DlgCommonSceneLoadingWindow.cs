@@ -80,7 +80,10 @@ namespace GameProcess.View
             base.Update(time);
 
             double value = _runBar.value;
-            value += _autoSpeedValue;
+            if (_autoAdd)
+            {
+                value += _autoSpeedValue;
+            }
             if (value >= _autoMaxValue)
             {
                 value = _autoMaxValue;

@@ -112,6 +112,21 @@ namespace GameProcess.Tests
             }
         }
 
+        /// <summary>
+        /// Leaves the module as Unity does, destroying GameMain, then enters it again; the parts are registered again.
+        /// </summary>
+        public static void Restart()
+        {
+            Start();
+            UnityEngine.Object.Destroy(GameObject.Find("GameMain"));
+            new GameObject("GameMain").AddComponent<GameMain>();
+            EngineLoop.Step();
+            foreach (TestPart part in _parts.Values)
+            {
+                GameProcessor.Instance.PartsMgr.RegisterGamePart(part);
+            }
+        }
+
         public static void RunUntil(Func<bool> done)
         {
             for (int frame = 0; frame < 500 && !done(); frame++)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BS.PubStruct.App.Model;
 using Context;
 using NdGui;
@@ -24,6 +25,14 @@ namespace GameProcess.Tests
             GameProcessor.Instance.PartsMgr.ChangeGamePart(Const.GamePart_Empty);
 
             Assert.NotNull(GRoot.inst.GetChild("DlgSelect"));
+
+            string userId = Fixture.HandOff();
+            GameProcessor.Instance.CreateRole(null);
+            Fixture.Restart();
+            List<string> heard = Fixture.Listen("Msg_FinishShortConnect");
+            Fixture.HandOff(userId);
+            Assert.Equal(new[] { "Msg_FinishShortConnect" }, heard);
+            GameProcessor.Instance.BreakNet();
         }
     }
 }

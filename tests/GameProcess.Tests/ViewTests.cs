@@ -116,6 +116,9 @@ namespace GameProcess.Tests
             Assert.Equal(11, bar.value);
             window.SetProgress(150f, 500f, true);
             Assert.Equal(100, bar.value);
+            window.SetProgress(30f, 99f, false);
+            EngineLoop.Step();
+            Assert.Equal(30, bar.value);
             WindowManager.Instance.CloseWindow(DlgCommonSceneLoadingWindow.Name);
             Assert.Null(Shown("DlgPsLoading"));
         }
@@ -153,6 +156,20 @@ namespace GameProcess.Tests
             Assert.Equal(new[] { "LearningSpace_SceneManager.BeginChangeScenePUBLIC_AREA", "LearningSpace_SceneManager.SceneLoadSucceedPUBLIC_AREA" }, heard);
             Assert.Same(camera, URPUtil.BaseCamera);
             UnityEngine.Object.Destroy(cameraObject);
+
+            RuntimePlatform platform = Application.platform;
+            Application.platform = RuntimePlatform.Android;
+            Fixture.Write(Path.Combine(GamePath.ABRoot, "Test/android.ab"), "Assets/Scenes/Android.unity\n");
+            try
+            {
+                new TestLoader().LoadScene("Test/android.ab");
+                Fixture.RunUntil(() => Shown("DlgPsLoading") == null);
+            }
+            finally
+            {
+                Application.platform = platform;
+            }
+            Assert.Equal("Assets/Scenes/Android.unity", SceneManager.GetActiveScene().name);
 
             heard.Clear();
             TestLoader missing = new TestLoader();
